@@ -52,8 +52,7 @@ namespace EVTARIX.obvoDex.EVM.Tests
         }
     }
 
-    // One collection: each test points SERIAL_BY_ID, a process-wide setting, at its own board.
-    [Collection("board")]
+    // The tests of one class run one after another, as SERIAL_BY_ID is a process-wide setting.
     public class SerialCommTests
     {
         private readonly List<int[]> packets = new List<int[]>();
