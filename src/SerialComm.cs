@@ -144,7 +144,6 @@ namespace EVTARIX.obvoDex.EVM
         some int data and raises PacketReady when a valid packet is found.*/
         private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {	
-        	byte DataIn;
 		int i, BytesRead;
 		byte[] newDataIn = new byte[1000]; //array to store received bytes
 		//read all the received data
@@ -163,13 +162,12 @@ namespace EVTARIX.obvoDex.EVM
 		for (i=0; i<BytesRead; i++)//process each received data
 		{
 			//insert the data at the start of the FIFO buffer
-			DataIn = newDataIn[i];
 			FIFO[5] = FIFO[4];
 			FIFO[4] = FIFO[3];
 			FIFO[3] = FIFO[2];
 			FIFO[2] = FIFO[1];
 			FIFO[1] = FIFO[0];
-			FIFO[0] = DataIn;
+			FIFO[0] = newDataIn[i];
 			
 			// The counter only reaches 5 after five bytes have been shifted in, so this test first
 			// runs on the sixth byte.
