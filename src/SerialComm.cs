@@ -199,7 +199,7 @@ namespace EVTARIX.obvoDex.EVM
 			}
 			else
 			{
-				NBytesInFIFO = (byte)(NBytesInFIFO + 1); //incomplete FIFO for packet detection. Just increment the byte
+				NBytesInFIFO++; //incomplete FIFO for packet detection. Just increment the byte
 			}
 		}
         }
